@@ -66,6 +66,7 @@ namespace CSharpMetrics.Visitors
         public override void VisitIfElseStatement(IfElseStatement ifElseStatement)
         {
             IncreaseComplexity();
+            ifElseStatement.Condition.AcceptVisitor(this);
             CaptureDepth(delegate { ifElseStatement.TrueStatement.AcceptVisitor(this); });
 
             // An else-if is walked at the current depth, so a chain of else-ifs counts as one
@@ -183,7 +184,8 @@ namespace CSharpMetrics.Visitors
         public override void VisitTryCatchStatement(TryCatchStatement tryCatchStatement)
         {
             CaptureDepth(delegate { tryCatchStatement.TryBlock.AcceptVisitor(this); });
-            base.VisitTryCatchStatement(tryCatchStatement);
+            tryCatchStatement.CatchClauses.AcceptVisitor(this);
+            tryCatchStatement.FinallyBlock.AcceptVisitor(this);
         }
 
         public override void VisitCatchClause(CatchClause catchClause)
