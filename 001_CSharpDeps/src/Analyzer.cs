@@ -13,8 +13,12 @@ namespace CSharpDeps
         {
             // MSBuild's global collection keeps projects loaded between calls, so it is cleared
             // before each solution to stop projects from the previous argument being reused or
-            // loaded twice.
-            ProjectCollection.GlobalProjectCollection.UnloadAllProjects();
+            // loaded twice. Mono's MSBuild does not implement the unload.
+            try
+            {
+                ProjectCollection.GlobalProjectCollection.UnloadAllProjects();
+            }
+            catch (NotImplementedException) { }
             try
             {
                 return AnalyzeSolution(path);
