@@ -37,12 +37,12 @@ namespace PrineNix.SCMImporter
 						new UsernamePasswordCredentials { Username = user, Password = password }
 				};
 				Remote remote = repo.Network.Remotes["origin"];
-				repo.Network.Fetch(remote, opts);
+				LibGit2Sharp.Commands.Fetch(repo, remote.Name, remote.FetchRefSpecs.Select(r => r.Specification), opts, null);
 			}
 			else{
 				CloneOptions cOpts = new CloneOptions {
 			    	IsBare = true,
-					CredentialsProvider = (_url,_user,_cred) => new UsernamePasswordCredentials { Username = user, Password = password }
+					FetchOptions = { CredentialsProvider = (_url,_user,_cred) => new UsernamePasswordCredentials { Username = user, Password = password } }
 				};
 				Repository.Clone(url, LOCAL_PATH, cOpts);
 				Directory.CreateDirectory(LOCAL_PATH);

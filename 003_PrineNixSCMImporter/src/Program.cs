@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;
 using Microsoft.TeamFoundation.Client;
-using Microsoft.TeamFoundation.Proxy;
 using Microsoft.TeamFoundation.VersionControl.Client;
 using ManyConsole;
 using PrineNix.SCMImporter.Exceptions;

@@ -238,13 +238,13 @@ namespace PrineNix.SCMImporter {
                 }
             }
 
-            public static SCMServer.ChangeSet FromChangeSet(Changeset changeset) {
-                var changes = new List<SCMServer.ChangeSet.Change>();
+            public static ChangeSet FromChangeSet(Changeset changeset) {
+                var changes = new List<ChangeSet.Change>();
 
                 foreach (Change change in changeset.Changes) {
                     var item = new Item(FromItemType(change.Item.ItemType), change.Item.ServerItem, change.Item.DownloadFile());
 
-                    var scmChange = new SCMServer.ChangeSet.Change(
+                    var scmChange = new ChangeSet.Change(
                         item,
                         FromChangeType(change.ChangeType)
                     );
@@ -252,7 +252,7 @@ namespace PrineNix.SCMImporter {
                     changes.Add(scmChange);
                 }
 
-                return new SCMServer.ChangeSet(changeset.ChangesetId, changeset.CreationDate, changeset.Committer, changeset.Comment, changes);
+                return new ChangeSet(changeset.ChangesetId, changeset.CreationDate, changeset.Committer, changeset.Comment, changes);
             }
 
             private static Item.ItemType FromItemType(Microsoft.TeamFoundation.VersionControl.Client.ItemType itemType) {
@@ -272,20 +272,20 @@ namespace PrineNix.SCMImporter {
             /// Undelete counts as an add; encoding, rename and merge count as edits. Combined flag
             /// values reach the default and throw.
             /// </summary>
-            private static SCMServer.ChangeSet.ChangeType FromChangeType(ChangeType changeType) {
+            private static ChangeSet.ChangeType FromChangeType(ChangeType changeType) {
                 switch (changeType) {
                     case Microsoft.TeamFoundation.VersionControl.Client.ChangeType.Add:
                     case Microsoft.TeamFoundation.VersionControl.Client.ChangeType.Undelete:
-                        return SCMServer.ChangeSet.ChangeType.Add;
+                        return ChangeSet.ChangeType.Add;
                     case Microsoft.TeamFoundation.VersionControl.Client.ChangeType.Edit:
                     case Microsoft.TeamFoundation.VersionControl.Client.ChangeType.Encoding:
                     case Microsoft.TeamFoundation.VersionControl.Client.ChangeType.Rename:
                     case Microsoft.TeamFoundation.VersionControl.Client.ChangeType.Merge:
-                        return SCMServer.ChangeSet.ChangeType.Edit;
+                        return ChangeSet.ChangeType.Edit;
                     case Microsoft.TeamFoundation.VersionControl.Client.ChangeType.Delete:
-                        return SCMServer.ChangeSet.ChangeType.Delete;
+                        return ChangeSet.ChangeType.Delete;
                     case Microsoft.TeamFoundation.VersionControl.Client.ChangeType.None:
-                        return SCMServer.ChangeSet.ChangeType.None;
+                        return ChangeSet.ChangeType.None;
                     default:
                         throw new NotImplementedException();
                 }

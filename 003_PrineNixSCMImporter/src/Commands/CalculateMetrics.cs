@@ -1,7 +1,6 @@
 using System;
 using ManyConsole;
 using Microsoft.TeamFoundation.VersionControl.Client;
-using Microsoft.TeamFoundation.VersionControl.Common;
 using Microsoft.TeamFoundation.WorkItemTracking.Client;
 using PrineNix.SCMImporter.Models;
 using Microsoft.TeamFoundation.Client;

@@ -10,6 +10,7 @@ using PrineNix.SCMImporter.Models.Deps;
 
 using SCMServer = PrineNix.SCMImporter.SCMServer;
 using Solution = PrineNix.SCMImporter.Models.Deps.Solution;
+using Project = PrineNix.SCMImporter.Models.Deps.Project;
 using Version = PrineNix.SCMImporter.Models.Version;
 using File = Delimon.Win32.IO.File;
 using Directory = Delimon.Win32.IO.Directory;

@@ -4,10 +4,8 @@ using System.Linq;
 using PrineNix.SCMImporter.Models;
 using PrineNix.SCMImporter.Models.Metrics;
 
-using CommandLine.Utility;
 
 using Microsoft.TeamFoundation;
-using Microsoft.TeamFoundation.Server;
 using Microsoft.TeamFoundation.WorkItemTracking.Client;
 
 using WorkItem = Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem;

@@ -1,6 +1,5 @@
 using System;
 
-using CommandLine.Utility;
 using PrineNix.SCMImporter.Models;
 using SCMServer = PrineNix.SCMImporter.SCMServer;
 using Directory = Delimon.Win32.IO.Directory;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 
-using CommandLine.Utility;
 using PrineNix.SCMImporter.Models;
 using Microsoft.TeamFoundation.VersionControl.Client;
 
@@ -43,8 +42,8 @@ namespace PrineNix.SCMImporter.Commands
                 {
                     Path = file.Key,
                     Type = (File.Types)(file.Value.CompareTo(present) >= 0
-                        ? File.Types.Present 
-                        : File.Types.Absent),
+                        ? File.Types.Valid 
+                        : File.Types.Obsolete),
                     Time = file.Value
                 });
                 UpdateProgress(0);

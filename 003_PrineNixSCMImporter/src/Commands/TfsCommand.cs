@@ -1,7 +1,6 @@
 using ManyConsole;
 using Microsoft.TeamFoundation;
 using PrineNix.SCMImporter.Exceptions;
-using PrineNix.SCMImporter.Extern;
 using PrineNix.SCMImporter.Models;
 using PrineNix.SCMImporter.Models.Metrics;
 using SQLite;

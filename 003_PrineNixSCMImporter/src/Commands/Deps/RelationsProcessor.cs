@@ -1,6 +1,5 @@
 using CSharpDeps.Scopes;
 using PrineNix.SCMImporter.Collections;
-using PrineNix.SCMImporter.Extern;
 using PrineNix.SCMImporter.Models.Deps;
 using System;
 using System.Collections.Generic;
@@ -192,7 +191,7 @@ namespace PrineNix.SCMImporter.Commands.Deps
                         Count = invocation.Invocations,
                         Caller = from.ID,
                         Callee = to.ID,
-                        Type = to.Type == Member.Types.Constructor ? Relation.Types.Instantiates : Relation.Types.Calls
+                        Type = to.Type == Member.Types.Constructor ? Relation.Types.Construct : Relation.Types.Call
                     });
                 }
             }
