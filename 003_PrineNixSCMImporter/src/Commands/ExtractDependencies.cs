@@ -66,9 +66,9 @@ namespace PrineNix.SCMImporter.Commands
 			// last stored changeset.
 			Database.DisableForeignKeys();
 			Database.BeginTransaction();
-			if (!System.IO.Directory.Exists(TMP_VERSION_PATH))
+			if (!System.IO.Directory.Exists(Environment.CurrentDirectory + TMP_VERSION_PATH))
 			{
-				System.IO.Directory.CreateDirectory(TMP_VERSION_PATH);
+				System.IO.Directory.CreateDirectory(Environment.CurrentDirectory + TMP_VERSION_PATH);
 			}
 
 			// A start version given on the command line only moves the starting point forward,
@@ -208,19 +208,19 @@ namespace PrineNix.SCMImporter.Commands
 			return String.Format("{0}{1}{2}",
 				Environment.CurrentDirectory,
 				TMP_VERSION_PATH,
-				Regex.Replace(path, @"^\$/", "")
+				Regex.Replace(path, @"^\$", "")
 			).Replace('/', '\\');
 		}
 
 		/// <summary>
 		/// Reverses LocalPathFromRepositoryPath: everything up to and including the working tree
-		/// path becomes "$/".
+		/// path is dropped, and the server writes the rest as its repository path.
 		/// </summary>
 		protected string RepositoryPathFromLocalPath(string path)
 		{
-			return Regex.Replace(path.Replace("\\", "/"),
-				@".*" + TMP_VERSION_PATH, "$/",
-				RegexOptions.Compiled);
+			return Server.PreparePath(Regex.Replace(path.Replace("\\", "/"),
+				@".*" + TMP_VERSION_PATH, "",
+				RegexOptions.Compiled));
 		}
 
 		/// <summary>
@@ -382,7 +382,7 @@ namespace PrineNix.SCMImporter.Commands
 			var dir = Delimon.Win32.IO.Path.GetDirectoryName(path);
 			// Stops at the first directory that holds any .sln and never climbs above the working
 			// tree root.
-			while (dir.StartsWith(Environment.CurrentDirectory + "\\extra\\"))
+			while (dir.Replace('\\', '/').StartsWith(Environment.CurrentDirectory.Replace('\\', '/') + "/extra/"))
 			{
 				var solutions = Directory.GetFiles(dir, "*.sln");
 				foreach (var solution in solutions)

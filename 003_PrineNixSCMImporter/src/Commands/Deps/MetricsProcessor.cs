@@ -171,6 +171,7 @@ namespace PrineNix.SCMImporter.Commands.Deps
             CSharpDeps.Scopes.File file)
         {
             // temporarily bind this version of the file to the appropriate state object
+            FileVersion = null;
             if (File.TFSFile != null)
                 Files.TryGetValue(File.TFSFile.Value, out FileVersion);
 

@@ -37,10 +37,10 @@ namespace PrineNix.SCMImporter.Commands.Deps
 
         protected string RepositoryPathFromLocalPath(string path)
         {
-            // Maps a working-copy path to a repository path. For example,
-            // "C:\w\extra\TFS\App\a.cs" becomes "$/App/a.cs". The greedy ".*" anchors on the last
-            // "/extra/TFS/".
-            return Regex.Replace(path.Replace("\\", "/"), ".*/extra/TFS/", "$/", RegexOptions.Compiled);
+            // Maps a working-copy path to a repository path as the server writes it. For example,
+            // "C:\w\extra\deps\App\a.cs" becomes "$/App/a.cs" for TFS and "/App/a.cs" for GIT. The
+            // greedy ".*" anchors on the last "/extra/deps/".
+            return Server.PreparePath(Regex.Replace(path.Replace("\\", "/"), ".*/extra/deps/", "/", RegexOptions.Compiled));
         }
 
         /// <summary>
