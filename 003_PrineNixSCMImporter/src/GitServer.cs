@@ -37,7 +37,7 @@ namespace PrineNix.SCMImporter
 						new UsernamePasswordCredentials { Username = user, Password = password }
 				};
 				Remote remote = repo.Network.Remotes["origin"];
-				LibGit2Sharp.Commands.Fetch(repo, remote.Name, remote.FetchRefSpecs.Select(r => r.Specification), opts, null);
+				LibGit2Sharp.Commands.Fetch(repo, remote.Name, new[] { "+refs/heads/*:refs/heads/*" }, opts, null);
 			}
 			else{
 				CloneOptions cOpts = new CloneOptions {
