@@ -197,6 +197,14 @@ namespace Tests
         {
             var dir = NewDirectory();
             var server = Server("GIT");
+            Run("", Args("files", server, dir));
+            Run(string.Join("\n", Enumerable.Range(1, 7)), Args("versions", server, dir));
+            var greeter = FileId(dir, "/Demo/Lib/Greeter.cs");
+            using (var db = Open(dir))
+            {
+                // Shouter.cs, analyzed right after Greeter.cs, then has no Files row to bind to.
+                db.Execute("DELETE FROM Files WHERE Path = ?", "/Demo/Lib/Shouter.cs");
+            }
             Run("", Args("dependencies", server, dir, "-e", "2"));
             using (var db = Open(dir))
             {
@@ -206,8 +214,8 @@ namespace Tests
 
             using (var repo = new LibGit2Sharp.Repository(server[1]))
             {
-                var greeter = Path.Combine(server[1], "Demo", "Lib", "Greeter.cs");
-                File.WriteAllText(greeter, File.ReadAllText(greeter).Replace("return Greet(name, 1);", "return Greet(name.Trim(), 1);"));
+                var source = Path.Combine(server[1], "Demo", "Lib", "Greeter.cs");
+                File.WriteAllText(source, File.ReadAllText(source).Replace("return Greet(name, 1);", "return Greet(name.Trim(), 1);"));
                 LibGit2Sharp.Commands.Stage(repo, "*");
                 var signature = new LibGit2Sharp.Signature("bob", "bob@example.org", DateTimeOffset.UtcNow);
                 repo.Commit("Trim", signature, signature, new LibGit2Sharp.CommitOptions());
@@ -218,11 +226,14 @@ namespace Tests
                 before = db.Table<Relation>().Count();
             }
 
+            Run(greeter + "\n", Args("versions", server, dir));
             Run("", Args("dependencies", server, dir));
 
             using (var db = Open(dir))
             {
                 Assert.Equal(4, db.Table<State>().Single().Changelog);
+                var version = db.Table<Models.Version>().Where(v => v.File == greeter).Where(v => v.Name == "4").Single();
+                Assert.Equal(2, db.Table<VersionedClass>().Where(c => c.ID == version.ID).Count());
                 var added = db.Query<Relation>("SELECT * FROM D_TFS_Deps_Relations WHERE ID > ?", before);
                 Assert.Contains(added, r => r.Revision == 4 && r.Delta == 1);
                 Assert.DoesNotContain(added, r => r.Revision < 2);
