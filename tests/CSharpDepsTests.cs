@@ -86,6 +86,7 @@ namespace Tests
         public void NormalizePathFoldsDotsAndSeparators()
         {
             Assert.Equal("a\\c\\d", Utils.NormalizePath("a/b/../c/./d"));
+            Assert.Equal("..\\..\\Lib\\Lib.csproj", Utils.NormalizePath("../App/../../Lib/Lib.csproj"));
         }
     }
 }

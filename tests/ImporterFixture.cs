@@ -56,6 +56,22 @@ namespace Tests
             return dir;
         }
 
+        /// <summary>
+        /// Writes a file of the git repository in dir, made there if there is none, and commits it.
+        /// </summary>
+        public static void CommitFile(string dir, string file, string text, DateTime date)
+        {
+            if (!Repository.IsValid(dir))
+            {
+                Repository.Init(dir);
+            }
+            using (var repo = new Repository(dir))
+            {
+                File.WriteAllText(Path.Combine(dir, file), text);
+                Commit(repo, "Write " + file, date);
+            }
+        }
+
         static void Commit(Repository repo, string message, DateTime date)
         {
             Commands.Stage(repo, "*");
@@ -71,6 +87,21 @@ namespace Tests
             return type == "GIT"
                 ? new[] { "-U", MakeGitRepository(), "-t", "GIT" }
                 : new[] { "-U", new Uri(Path.GetFullPath(Collection)).AbsoluteUri, "-t", "TFS" };
+        }
+
+        /// <summary>
+        /// "-t TFS" on a copy of the sample collection, each even argument replaced by the next.
+        /// </summary>
+        public static string[] TfsServer(params string[] replacements)
+        {
+            var text = File.ReadAllText(Collection);
+            for (var i = 0; i < replacements.Length; i += 2)
+            {
+                text = text.Replace(replacements[i], replacements[i + 1]);
+            }
+            var collection = Path.Combine(NewDirectory(), "collection.xml");
+            File.WriteAllText(collection, text);
+            return new[] { "-U", new Uri(collection).AbsoluteUri, "-t", "TFS" };
         }
 
         public static int Run(out string output, string input, params string[] arguments)

@@ -51,6 +51,8 @@ namespace Tests
             Assert.Contains("could not be found as a TFS instance", output);
             Assert.Equal(4, Run(out output, "", Args("files", Server("TFS"), dir, "-u", "alice", "-p", "wrong")));
             Run("", Args("files", Server("TFS"), dir, "-u", "CORP\\alice", "-p", "secret"));
+            Assert.Equal(3, Run(out output, "", "files", "-U", "x", "-d", dir));
+            Assert.Contains("Unknown repo type", output);
         }
 
         [Theory, InlineData("GIT"), InlineData("TFS")]
@@ -58,7 +60,7 @@ namespace Tests
         {
             var dir = NewDirectory();
             var start = DateTime.UtcNow.AddSeconds(-1);
-            var output = Run("", Args("files", Server(type), dir, "--progress", "1367000000", "abc"));
+            var output = Run("", Args("files", Server(type), dir, "--progress", "1367000000", "abc", "1000000000"));
 
             Assert.Contains("Skipped invalid snapshot timestamp: abc.", output);
             Assert.Contains("##0#7", output);
@@ -88,6 +90,7 @@ namespace Tests
             var output = Run(id + "\n999\n.\n" + id + "\n", Args("versions", server, dir));
 
             Assert.Contains("File with id [999] does not exist in the database.", output);
+            Run(id + "\n", Args("versions", server, dir));
             using (var db = Open(dir))
             {
                 var versions = db.Table<Models.Version>().Where(v => v.File == id).ToList();
@@ -189,6 +192,66 @@ namespace Tests
             {
                 Assert.Equal(1, db.Scalar("SELECT COUNT(*) FROM Metrics WHERE ID = 'M_TFS_Deps_State'"));
                 Assert.Equal(db.Table<Relation>().Count(), db.Scalar("SELECT MAX(ID) FROM D_TFS_Deps_Relations"));
+            }
+        }
+
+        [Fact]
+        public void VersionsAndContentsTakeARepositoryOfOneCommit()
+        {
+            var dir = NewDirectory();
+            var repository = NewDirectory();
+            CommitFile(repository, "a.cs", "class A { }", new DateTime(2013, 4, 20));
+            var server = new[] { "-U", repository, "-t", "GIT" };
+            Run("", Args("files", server, dir));
+            var id = FileId(dir, "/a.cs");
+
+            Run(id + "\n", Args("versions", server, dir));
+            Run(id + "\n", Args("contents", server, dir));
+
+            using (var db = Open(dir))
+            {
+                Assert.Equal("0", db.Table<Models.Version>().Single().Name);
+            }
+            using (var zip = ZipFile.Read(Path.Combine(dir, "extra", "files", id + ".zip")))
+            {
+                Assert.Equal("0", zip.EntryFileNames.Single());
+            }
+        }
+
+        [Fact]
+        public void DependenciesTakesSparseChangesetsWithCombinedChangeTypes()
+        {
+            var dir = NewDirectory();
+            var server = TfsServer("<changeset id=\"3\"", "<changeset id=\"300\"",
+                "type=\"Add\" path=\"$/Demo/Lib/Shouter.cs\"", "type=\"Add, Edit, Encoding\" path=\"$/Demo/Lib/Shouter.cs\"");
+
+            var output = Run("", Args("dependencies", server, dir));
+
+            Assert.Single(output.Split('\n'), l => l.StartsWith("Analyzing solution 300:"));
+            using (var db = Open(dir))
+            {
+                Assert.Equal(300, db.Table<State>().Single().Changelog);
+                Assert.Contains(db.Table<Member>(), m => m.FullName == "Lib.Shouter");
+            }
+        }
+
+        [Fact]
+        public void DependenciesRecordsARelationAgainWhenItComesBack()
+        {
+            var dir = NewDirectory();
+            var server = Server("GIT");
+            var greeter = Path.Combine(server[1], "Demo", "Lib", "Greeter.cs");
+            var source = File.ReadAllText(greeter);
+            CommitFile(server[1], greeter, source.Replace("class Greeter : IGreeter", "class Greeter"), new DateTime(2013, 5, 3));
+            CommitFile(server[1], greeter, source, new DateTime(2013, 5, 4));
+
+            Run("", Args("dependencies", server, dir));
+
+            using (var db = Open(dir))
+            {
+                var implements = db.Table<Relation>().ToList().Where(r => r.Type == Relation.Types.Implements).ToList();
+                Assert.Equal(new[] { 1, 0, 1 }, implements.Select(r => r.Count));
+                Assert.Equal(new[] { 0, 4, 5 }, implements.Select(r => r.Revision));
             }
         }
 

@@ -15,7 +15,8 @@ namespace CSharpDeps
             foreach (var dir in dirs)
             {
                 if (dir == ".") continue;
-                if (dir == "..") currentPath.Pop();
+                // A ".." with nothing left to step back over, as in "..\Lib\Lib.csproj", is kept.
+                if (dir == ".." && currentPath.Count > 0 && currentPath.Peek() != "..") currentPath.Pop();
                 else currentPath.Push(dir);
             }
 

@@ -149,6 +149,9 @@ namespace PrineNix.SCMImporter
 		{
 			List<Item> items = new List<Item>();
 			bool isNonDeleted = deletedState.Equals(SCMServer.DeletedState.NonDeleted);
+			// Version v gives the tree of commit v - 1 (commitFromVersion), the tree just before the
+			// version that GetFirstVersionAfter returns; before version 0 there is no tree yet.
+			if (version.version == 0) { return items.ToArray(); }
 
 			// Diffing against an empty tree lists every entry of that commit as added.
 			ChangeSet allItems = getChangeSet(null, commitFromVersion(version), includeDownloadInfo, -1);

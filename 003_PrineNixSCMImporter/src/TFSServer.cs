@@ -134,7 +134,7 @@ namespace PrineNix.SCMImporter {
             // returning.
             var result = new List<ChangeSet>();
             foreach (Changeset csoriginal in items) {
-                result.Add(ConvertHelper.FromChangeSet(csoriginal));
+                result.Add(ConvertHelper.FromChangeSet(csoriginal, includeDownloadInfo));
             }
 
             return result;
@@ -152,8 +152,8 @@ namespace PrineNix.SCMImporter {
             var result = new List<Item>();
 
             foreach (TFSItem item in itemSet.Items) {
-                // The requested item type, not each item's own type, is stored on every result.
-                result.Add(new Item(itemType, item.ServerItem, item.DownloadFile()));
+                // Each item keeps its own type; content only where download URLs were asked for.
+                result.Add(new Item(ConvertHelper.FromItemType(item.ItemType), item.ServerItem, includeDownloadInfo ? item.DownloadFile() : null));
             }
 
             return result.ToArray();
@@ -225,8 +225,12 @@ namespace PrineNix.SCMImporter {
 
             public static Microsoft.TeamFoundation.VersionControl.Client.VersionSpec VersionSpec(SCMServer.VersionSpec versionSpec) {
 
-                // Any other spec is taken as a changeset number, including a negative one.
-                if (versionSpec is DateVersionSpec) {
+                // Latest is the client's own spec; any other is taken as a changeset number,
+                // including a negative one.
+                if (versionSpec == SCMServer.VersionSpec.Latest) {
+                    return Microsoft.TeamFoundation.VersionControl.Client.VersionSpec.Latest;
+                }
+                else if (versionSpec is DateVersionSpec) {
                     var dateVersionSpec = versionSpec as DateVersionSpec;
 
                     DateTime dt = dateVersionSpec.dt;
@@ -238,11 +242,17 @@ namespace PrineNix.SCMImporter {
                 }
             }
 
-            public static ChangeSet FromChangeSet(Changeset changeset) {
+            /// <summary>
+            /// Content is downloaded only where download URLs were asked for, and only for files
+            /// that the change does not delete.
+            /// </summary>
+            public static ChangeSet FromChangeSet(Changeset changeset, bool includeDownloadInfo) {
                 var changes = new List<ChangeSet.Change>();
 
                 foreach (Change change in changeset.Changes) {
-                    var item = new Item(FromItemType(change.Item.ItemType), change.Item.ServerItem, change.Item.DownloadFile());
+                    var download = includeDownloadInfo && change.Item.ItemType == Microsoft.TeamFoundation.VersionControl.Client.ItemType.File
+                        && (change.ChangeType & Microsoft.TeamFoundation.VersionControl.Client.ChangeType.Delete) == 0;
+                    var item = new Item(FromItemType(change.Item.ItemType), change.Item.ServerItem, download ? change.Item.DownloadFile() : null);
 
                     var scmChange = new ChangeSet.Change(
                         item,
@@ -255,7 +265,7 @@ namespace PrineNix.SCMImporter {
                 return new ChangeSet(changeset.ChangesetId, changeset.CreationDate, changeset.Committer, changeset.Comment, changes);
             }
 
-            private static Item.ItemType FromItemType(Microsoft.TeamFoundation.VersionControl.Client.ItemType itemType) {
+            public static Item.ItemType FromItemType(Microsoft.TeamFoundation.VersionControl.Client.ItemType itemType) {
                 switch (itemType) {
                     case Microsoft.TeamFoundation.VersionControl.Client.ItemType.Any:
                         return Item.ItemType.Any; 
@@ -270,7 +280,8 @@ namespace PrineNix.SCMImporter {
 
             /// <summary>
             /// Undelete counts as an add; encoding, rename and merge count as edits. Combined flag
-            /// values reach the default and throw.
+            /// values, such as an add with edit and encoding, take their strongest flag: delete,
+            /// then undelete and add, then the edits.
             /// </summary>
             private static ChangeSet.ChangeType FromChangeType(ChangeType changeType) {
                 switch (changeType) {
@@ -287,6 +298,9 @@ namespace PrineNix.SCMImporter {
                     case Microsoft.TeamFoundation.VersionControl.Client.ChangeType.None:
                         return ChangeSet.ChangeType.None;
                     default:
+                        foreach (var flag in new[] { ChangeType.Delete, ChangeType.Undelete, ChangeType.Add, ChangeType.Edit, ChangeType.Encoding, ChangeType.Rename, ChangeType.Merge }) {
+                            if ((changeType & flag) != 0) return FromChangeType(flag);
+                        }
                         throw new NotImplementedException();
                 }
             }

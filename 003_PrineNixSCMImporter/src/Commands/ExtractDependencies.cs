@@ -43,7 +43,7 @@ namespace PrineNix.SCMImporter.Commands
 				v => StartVersion = ParseOptionalInt(v)
 			);
 			HasOption<string>("e|every=", "Only analyze every N-th version",
-				v => AnalyzeEveryNthVersion = ParseInt(v, 1)
+				v => AnalyzeEveryNthVersion = Math.Max(1, ParseInt(v, 1))
 			);
 		}
 
@@ -87,11 +87,12 @@ namespace PrineNix.SCMImporter.Commands
 
 			int? nextChangelist = null;
 
-			// Each query asks for at most COMMIT_CHUNK_SIZE changesets starting at offset, and the
-			// offset steps by the same amount.
+			// Each query asks for at most COMMIT_CHUNK_SIZE changesets starting at offset. The next
+			// offset is the one after the last changeset returned, and at least COMMIT_CHUNK_SIZE
+			// further on, since changesets touching Path can be sparse.
 			for (int offset = previousChangelist;
 				offset < Server.GetLatestChangesetId();
-				offset += COMMIT_CHUNK_SIZE)
+				offset = Math.Max(offset + COMMIT_CHUNK_SIZE, (nextChangelist ?? offset) + 1))
 			{
 				var res = Server.QueryFileHistory(Path, SCMServer.RecursionType.Full,
 					new SCMServer.VersionSpec(offset), COMMIT_CHUNK_SIZE, true, true);

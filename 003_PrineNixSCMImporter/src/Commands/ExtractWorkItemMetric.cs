@@ -48,13 +48,13 @@ namespace PrineNix.SCMImporter.Commands
 			var workItems = store.Query(query);
 
 			// All earlier work items and their links are removed first, so each run rebuilds them
-			// from scratch.
+			// from scratch; the removal is part of the transaction, so a run that stops keeps them.
+			Database.BeginTransaction();
 			Database.Table<VersionToWorkItem>().Delete();
 			Database.Table<Models.Metrics.WorkItem>().Delete();
 
 			InitProgress(workItems.Count, 2);
 
-			Database.BeginTransaction();
 			foreach (WorkItem item in workItems)
 			{
 				ExitIfCancelled(false);

@@ -98,14 +98,14 @@ namespace PrineNix.SCMImporter.Commands
 		protected void ImportVersionsVertical(List<Models.File> files)
 		{
 			int latestVersion = Server.GetLatestChangesetId();
-			int queryRequests = (latestVersion / COMMIT_CHUNK_SIZE);
+			int queryRequests = (latestVersion / COMMIT_CHUNK_SIZE) + 1;
 
 			InitProgress(queryRequests, 0);
 
 			// Vertical mode scans the whole history in chunks and matches changes to files by
 			// exact server path.
 			for (int startVersion = 0;
-				startVersion < latestVersion;
+				startVersion <= latestVersion;
 				startVersion += COMMIT_CHUNK_SIZE)
 			{
 				var changesets = Server.QueryFileHistory("", SCMServer.RecursionType.Full,
@@ -122,7 +122,7 @@ namespace PrineNix.SCMImporter.Commands
 							foreach (var change in changeset.Changes)
 							{
 								// HACK better do that server-side
-								if (file.Path.Equals(change.Item.ServerItem))
+								if (change.Item != null && file.Path.Equals(change.Item.ServerItem))
 								{
 									ExitIfCancelled(false);
 									PutHorizontalContents(changeset, change, zipFile);

@@ -63,11 +63,11 @@ namespace PrineNix.SCMImporter.Commands
             foreach (var file in files)
             {
                 ExitIfCancelled(false);
-                // The query starts at the latest stored changeset itself, so that version is
-                // inserted again on each run.
+                // The query starts after the latest stored changeset, so no version is inserted
+                // twice.
                 var latestImportedChangelog = LatestImportedChangelog(file);
                 var changesets = Server.QueryFileHistory(file.Path, SCMServer.RecursionType.Full,
-                    new SCMServer.VersionSpec(latestImportedChangelog), Int32.MaxValue, true, false);
+                    new SCMServer.VersionSpec(latestImportedChangelog + 1), Int32.MaxValue, true, false);
                 foreach (var changeset in changesets)
                 {
                     ExitIfCancelled(false);
@@ -80,12 +80,12 @@ namespace PrineNix.SCMImporter.Commands
         private void ImportVersionsVertical(List<Models.File> files)
         {
             int latestVersion = Server.GetLatestChangesetId();
-            int queryRequests = (latestVersion / COMMIT_CHUNK_SIZE);
+            int queryRequests = (latestVersion / COMMIT_CHUNK_SIZE) + 1;
 
             InitProgress(queryRequests, 0);
 
             for (int startVersion = 0;
-                startVersion < latestVersion;
+                startVersion <= latestVersion;
                 startVersion += COMMIT_CHUNK_SIZE)
             {
                 // Forces a collection before each chunk so the previous chunk's changesets are
@@ -99,9 +99,8 @@ namespace PrineNix.SCMImporter.Commands
                     var latestImportedChangelog = LatestImportedChangelog(file);
                     foreach (var changeset in changesets)
                     {
-                        // Changesets before the latest stored one are skipped; the latest one
-                        // itself is inserted again.
-                        if (changeset.ChangesetId < latestImportedChangelog)
+                        // Changesets up to the latest stored one are skipped.
+                        if (changeset.ChangesetId <= latestImportedChangelog)
                         {
                             continue;
                         }
@@ -110,7 +109,7 @@ namespace PrineNix.SCMImporter.Commands
                             foreach (var change in changeset.Changes)
                             {
                                 // HACK better do that server-side
-                                if (file.Path.Equals(change.Item.ServerItem))
+                                if (change.Item != null && file.Path.Equals(change.Item.ServerItem))
                                 {
                                     InsertChangeset(file, changeset);
                                     break;
@@ -143,9 +142,9 @@ namespace PrineNix.SCMImporter.Commands
         protected int LatestImportedChangelog(Models.File file)
         {
             // Names are compared as integers, so "100" ranks above "99"; with no versions the
-            // result is 0.
+            // result is -1, since a GIT history starts at 0.
             var version = Database.Table<Models.Version>().Where(v => v.File == file.ID).Max("Name", "integer");
-            return version ?? 0;
+            return version ?? -1;
         }
     }
 }

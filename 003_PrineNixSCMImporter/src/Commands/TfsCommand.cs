@@ -86,8 +86,7 @@ namespace PrineNix.SCMImporter.Commands
                     Server = SCMServerFactory.Create(SCMServerFactory.MODE.TFS);
                     break;
                 default:
-                    Console.WriteLine("Unknown repo type");
-                    break;
+                    throw new AbortException(ExitCode.ConnectionFailed, "Unknown repo type");
             }
 
             Path = Server.PreparePath(Path);

@@ -299,8 +299,10 @@ namespace PrineNix.SCMImporter.Commands.Deps
         protected void EnsureRelation(Member from, Member to, Relation.Types type)
         {
             // Structural relations (inherits, implements, is-a) have no count. They are inserted
-            // once with Count 1 and then only kept alive.
-            if (FindRelation(from, to) == null) {
+            // with Count 1 and then only kept alive; one whose latest row closed it (Count 0) is
+            // inserted again.
+            var relation = FindRelation(from, to);
+            if (relation == null || relation.Count == 0) {
                 InsertRelation(new Relation() {
                     Delta = 1,
                     Count = 1,
