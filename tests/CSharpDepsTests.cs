@@ -7,7 +7,7 @@ namespace Tests
 {
     public class CSharpDepsTests
     {
-        const string Sample = "../../../../001_CSharpDeps/sample/Sample.sln";
+        const string Sample = "../../../../CSharpDeps/sample/Sample.sln";
 
         /// <summary>
         /// Writes a solution of one classic project holding the given source and analyzes it.
@@ -50,7 +50,7 @@ namespace Tests
         public void PathThatIsNotASolutionGivesNull()
         {
             Assert.Null(new Analyzer().Analyze("nope.sln"));
-            Assert.Null(new Analyzer().Analyze("../../../../001_CSharpDeps/sample/App/Program.cs"));
+            Assert.Null(new Analyzer().Analyze("../../../../CSharpDeps/sample/App/Program.cs"));
         }
 
         [Fact]

@@ -22,7 +22,7 @@ namespace Tests
         [Fact]
         public void AnalyzesTheSampleFileAsTheProgramDoes()
         {
-            var file = new Analyzer().Analyze("../../../../002_CSharpMetrics/src/CSharpMetrics/Test.cs");
+            var file = new Analyzer().Analyze("../../../../CSharpMetrics/src/CSharpMetrics/Test.cs");
 
             var ns = file.Namespaces["CSharpMetrics"];
             var test = ns.Classes["Test"];

@@ -14,7 +14,7 @@ namespace Tests
     public static class ImporterFixture
     {
         public const string Collection = "../../../../stubs/TeamFoundation/collection.xml";
-        const string Sample = "../../../../001_CSharpDeps/sample";
+        const string Sample = "../../../../CSharpDeps/sample";
 
         public static string NewDirectory()
         {
