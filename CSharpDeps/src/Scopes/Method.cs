@@ -35,20 +35,20 @@ namespace CSharpDeps.Scopes
         internal void AddInvocation(InvocationResolveResult invocation)
         {
             var invokedMethod = invocation.Member as DefaultResolvedMethod;
-            var invokedConstructor = invocation.Member as SpecializedMethod;
+            var invokedSpecializedMethod = invocation.Member as SpecializedMethod;
             // Only plain resolved methods and specialized methods are recorded; any other resolved
             // member is dropped without a count.
-            if (invokedMethod == null && invokedConstructor == null) return;
+            if (invokedMethod == null && invokedSpecializedMethod == null) return;
 
             // Exactly one of the two casts is non-null here, so one overload builds the parameter
             // text.
-            string params1 = invokedMethod != null
+            string parameterInfo = invokedMethod != null
                 ? ParameterInfo(invokedMethod)
-                : ParameterInfo(invokedConstructor);
+                : ParameterInfo(invokedSpecializedMethod);
 
             // Parameters are part of the key, so overloads count separately, e.g.
             // "N.C.M(System.Int32)" and "N.C.M(System.String)".
-            string signature = string.Format("{0}{1}", invocation.Member.FullName, params1);
+            string signature = string.Format("{0}{1}", invocation.Member.FullName, parameterInfo);
             // Repeat calls to the same signature only raise the count; the class reference is
             // taken from the first call.
             if (invocations.ContainsKey(signature))
@@ -62,7 +62,7 @@ namespace CSharpDeps.Scopes
             invocations[signature] = new Callee
             {
                 Class = GetClass(invocation.Member),
-                Name = string.Format("{0}{1}", invocation.Member.Name, params1),
+                Name = string.Format("{0}{1}", invocation.Member.Name, parameterInfo),
                 Invocations = 1
             };
         }
@@ -83,15 +83,15 @@ namespace CSharpDeps.Scopes
         /// </summary>
         public static string ParameterInfo(IList<IParameter> parameters, IList<ITypeParameter> types)
         {
-            string params1 = string.Join(", ", parameters.Select(p => p.Type.FullName));
+            string parameterTypes = string.Join(", ", parameters.Select(p => p.Type.FullName));
             if (types.Count > 0)
             {
-                string params2 = string.Join(", ", types.Select(p => p.FullName));
-                return string.Format("<{0}>({1})", params2, params1);
+                string typeParameters = string.Join(", ", types.Select(p => p.FullName));
+                return string.Format("<{0}>({1})", typeParameters, parameterTypes);
             }
             else
             {
-                return string.Format("({0})", params1);
+                return string.Format("({0})", parameterTypes);
             }
         }
 

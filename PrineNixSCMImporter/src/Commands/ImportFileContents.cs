@@ -76,8 +76,8 @@ namespace PrineNix.SCMImporter.Commands
 		{
 			foreach (var file in files)
 			{
-				var versionedJNSON = ArchivePathForFile(file);
-				using (var zipFile = new ZipFile(versionedJNSON))
+				var versionedArchivePath = ArchivePathForFile(file);
+				using (var zipFile = new ZipFile(versionedArchivePath))
 				{
 					// Resumes after the highest changeset already in the zip; an empty zip starts
 					// from 1.
@@ -125,7 +125,7 @@ namespace PrineNix.SCMImporter.Commands
 								if (change.Item != null && file.Path.Equals(change.Item.ServerItem))
 								{
 									ExitIfCancelled(false);
-									PutHorizontalContents(changeset, change, zipFile);
+									PutChangeContents(changeset, change, zipFile);
 									break;
 								}
 							}
@@ -138,7 +138,7 @@ namespace PrineNix.SCMImporter.Commands
 			}
 		}
 
-		protected void PutHorizontalContents(ChangeSet changeset, ChangeSet.Change change, ZipFile zipFile)
+		protected void PutChangeContents(ChangeSet changeset, ChangeSet.Change change, ZipFile zipFile)
 		{
 			// Changesets already present in the zip are skipped, so reruns never add duplicate
 			// entries.
