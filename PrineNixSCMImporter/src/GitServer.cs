@@ -86,9 +86,7 @@ namespace PrineNix.SCMImporter
 			// against its predecessor; VersionSpec clamps -1 to 0.
 			SCMServer.VersionSpec subsetFrom = new SCMServer.VersionSpec( versionFrom.version -1 );
 			SCMServer.VersionSpec subsetTo   = new SCMServer.VersionSpec( versionFrom.version + maxCount );
-			List<Commit> commitedChanges = commitsFromVersion(subsetFrom, subsetTo);
-			
-			Commit[] orderedCommits = commitedChanges.ToArray();			
+			Commit[] orderedCommits = commitsFromVersion(subsetFrom, subsetTo).ToArray();
 			// Version 0 has no predecessor in the window, so it is diffed against an empty tree.
 			if (versionFrom.version == 0) {
 				Console.WriteLine(String.Format("{0:HH:mm:ss tt}: ", DateTime.Now) + "QueryFileHistory:ProcessCommit:"+ 1);

@@ -26,7 +26,7 @@ namespace PrineNix.SCMImporter
             }
             catch (CancelledException)
             {
-                return 1;
+                return (int)ExitCode.Cancelled;
             }
             catch (AbortException ex)
             {

@@ -28,7 +28,7 @@ namespace PrineNix.SCMImporter.Commands
 
         public override int Run(string[] remainingArguments)
         {
-            var parsedUrlArgument = ParseInputArguments();
+            var inputArguments = ParseInputArguments();
             InterceptSignals();
             // Keeps a cancel signal from ending the process outright, so the open transaction can
             // be handled through ExitIfCancelled.
@@ -39,11 +39,11 @@ namespace PrineNix.SCMImporter.Commands
             ExitIfCancelled(false);
 
             stopWatch.Start();
-            Execute(remainingArguments, parsedUrlArgument);
+            Execute(remainingArguments, inputArguments);
             stopWatch.Stop();
 
             LogExecutionTime(stopWatch.Elapsed);
-            return 0;
+            return (int)ExitCode.Success;
         }
 
         /// <summary>

@@ -41,9 +41,9 @@ namespace PrineNix.SCMImporter.Commands
                 Database.InsertOrUpdate(new File
                 {
                     Path = file.Key,
-                    Type = (File.Types)(file.Value.CompareTo(present) >= 0
+                    Type = file.Value.CompareTo(present) >= 0
                         ? File.Types.Valid 
-                        : File.Types.Obsolete),
+                        : File.Types.Obsolete,
                     Time = file.Value
                 });
                 UpdateProgress(0);

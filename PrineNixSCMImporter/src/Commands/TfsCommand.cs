@@ -112,7 +112,7 @@ namespace PrineNix.SCMImporter.Commands
             stopWatch.Stop();
             LogExecutionTime(stopWatch.Elapsed);
 
-            return 0;
+            return (int)ExitCode.Success;
         }
 
         protected void RequiresAdditionalArgumentsViaInput()
@@ -164,7 +164,7 @@ namespace PrineNix.SCMImporter.Commands
                 case CtrlTypes.CTRL_C_EVENT:
                 case CtrlTypes.CTRL_BREAK_EVENT:
                     if (MayExit) {
-                        Environment.Exit(1);
+                        Environment.Exit((int)ExitCode.Cancelled);
                     } else {
                         Console.WriteLine("Process cancelled, may take a while before process has stopped.");
                         Cancelled = true;

@@ -39,7 +39,7 @@ namespace PrineNix.SCMImporter.Commands.Deps
         {
             // On the first run only the current changeset is covered; later runs cover every
             // changeset since the previous one, e.g. previous 40 and current 45 gives 41 to 45.
-            var start = PreviousVersion.HasValue ? PreviousVersion + 1 : Changeset.ChangesetId as int?;
+            var start = PreviousVersion.HasValue ? PreviousVersion + 1 : Changeset.ChangesetId;
 
             // Version names are cast to integers, so only versions whose name is a changeset
             // number fall inside the range.
@@ -259,7 +259,7 @@ namespace PrineNix.SCMImporter.Commands.Deps
             }
 
 
-            var accessClasses = new HashSet<string>();
+            var ownMembersAccessed = new HashSet<string>();
 
             foreach (var access in method.MemberAccesses.Values)
             {
@@ -272,13 +272,13 @@ namespace PrineNix.SCMImporter.Commands.Deps
 
                 // Member names are collected only for accesses into the method's own class.
                 if (accessKlass == klassName)
-                    accessClasses.Add(access.Name);
+                    ownMembersAccessed.Add(access.Name);
             }
 
             // Integer division, so the result is 0 unless every outgoing class is matched, e.g. 2
             // own members over 3 classes gives 0; methods with no outgoing links get -1.
             vmethod.Cohesion = vmethod.Out.Count() > 0
-                ? accessClasses.Count() / vmethod.Out.Count()
+                ? ownMembersAccessed.Count() / vmethod.Out.Count()
                 : -1;
         }
 

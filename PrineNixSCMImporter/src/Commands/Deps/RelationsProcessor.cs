@@ -173,7 +173,7 @@ namespace PrineNix.SCMImporter.Commands.Deps
             UpdateMemberFile(from);
 
             foreach (var invocation in method.Invocations.Values) {
-                var c = FindClass(invocation.Class);
+                FindClass(invocation.Class);
                 var to = FindMember(invocation.FullName, () => new Member() {
                     Namespace = invocation.Class.Namespace,
                     Class = invocation.Class.Name,
@@ -197,7 +197,7 @@ namespace PrineNix.SCMImporter.Commands.Deps
             }
 
             foreach (var access in method.MemberAccesses.Values) {
-                var c = FindClass(access.Class);
+                FindClass(access.Class);
                 var to = FindMember(access.FullName, () => new Member() {
                     Namespace = access.Class.Namespace,
                     Class = access.Class.Name,
